@@ -1,0 +1,10 @@
+namespace DORRERIO.ServiceModel
+{
+    public interface ICondition
+    {
+        /// <summary>
+        /// Reports whether the condition holds.
+        /// </summary>
+        bool IsSatisfied();
+    }
+}
