@@ -187,7 +187,7 @@ namespace DORRERIO.ServiceModel
                     if (TransactionType == TransactionType.RecurringSale &&
                         values.Length == _pureFinancialTokens + 1)
                         RecurringId = values[19].Substring(0, 60);
-                    else if ((messageType == MessageType.Unset) || (messageType == MessageType.FinancialTransaction && values.Length > _pureFinancialTokens))
+                    else if ((messageType == MessageType.AtomicLoyaltyTransaction) || (messageType == MessageType.FinancialTransaction && values.Length > _pureFinancialTokens))
                     {
 
                         // A financial reply longer than 19 tokens must supply all 28, or indexing
