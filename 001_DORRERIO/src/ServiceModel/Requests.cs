@@ -92,11 +92,11 @@ namespace DORRERIO.ServiceModel
             // requests.
             request.Append("#000000#F");
 
-            request.Append(ASCIICode.ETX);
+            request.Append((char)ASCIICode.EndOfText);
             // The LRC covers the body through ETX and is computed before STX is inserted, so STX
             // is excluded.
             request.Append(Utilities.CalculateLongitudinalRedundancyCheck(request.ToString()));
-            request.Insert(0, ASCIICode.STX);
+            request.Insert(0, (char)ASCIICode.StartOfText);
 
             return request.ToString();
         }
@@ -141,9 +141,9 @@ namespace DORRERIO.ServiceModel
             // T or F, one character, as the last field before ETX.
             request.Append((UseTerminalPrinter) ? "T" : "F");
 
-            request.Append(ASCIICode.ETX);
+            request.Append((char)ASCIICode.EndOfText);
             request.Append(Utilities.CalculateLongitudinalRedundancyCheck(request.ToString()));
-            request.Insert(0, ASCIICode.STX);
+            request.Insert(0, (char)ASCIICode.StartOfText);
 
             return request.ToString();
         }
@@ -384,11 +384,11 @@ namespace DORRERIO.ServiceModel
 
             request.Append((UseTerminalPrinter) ? "T" : "F");
 
-            request.Append(ASCIICode.ETX);
+            request.Append((char)ASCIICode.EndOfText);
             // The checksum covers everything up to and including ETX but not STX, which is
             // prepended afterwards.
             request.Append(Utilities.CalculateLongitudinalRedundancyCheck(request.ToString()));
-            request.Insert(0, ASCIICode.STX);
+            request.Insert(0, (char)ASCIICode.StartOfText);
 
             return request.ToString();
         }

@@ -22,7 +22,7 @@ namespace DORRERIO.Terminals
 			// SerialPort rejects a negative ReadTimeout other than -1, so SerialTimeout must be at
 			// least 199; 3000 gives a read timeout of 2800.
 			serialPort.ReadTimeout = Timeout - 200;
-			TerminalMode = bool.Parse(ConfigurationManager.AppSettings["UnAttendedTerminal"]) ? TerminalMode.Unattended : TerminalMode.Attended;
+			TerminalMode = bool.Parse(ConfigurationManager.AppSettings["UnAttendedTerminal"]) ? TerminalMode.UnAttended : TerminalMode.Attended;
 			//Init state machine as IdleState
 			CurrentState = new IdleState(this);
 		}

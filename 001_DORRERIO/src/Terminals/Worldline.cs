@@ -153,8 +153,8 @@ namespace DORRERIO.Terminals
         {
             try
             {
-                Logger.Instance.Debug(Resources.szTransmit + ASCIICode.ENQ);
-                Terminal.SerialPort.WriteBinary(ASCIICode.ENQ.ToString());
+                Logger.Instance.Debug(Resources.szTransmit + (char)ASCIICode.Enquiry);
+                Terminal.SerialPort.WriteBinary(((char)ASCIICode.Enquiry).ToString());
 
                 // Only an acknowledge moves on to the command. Any other reply or an exception
                 // marks the response as an error and returns to idle.
@@ -256,8 +256,8 @@ namespace DORRERIO.Terminals
 
             // DLE EOT closes the exchange, followed by ACK if the response parsed and NAK if it
             // did not. It is sent even after an exception.
-            string finalSeq = result ? ASCIICode.DLE.ToString() + ASCIICode.EOT + ASCIICode.ACK :
-                ASCIICode.DLE.ToString() + ASCIICode.EOT + ASCIICode.NAK;
+            string finalSeq = result ? ((char)ASCIICode.DataLinkEscape).ToString() + (char)ASCIICode.EndOfTransmission + (char)ASCIICode.Acknowledge :
+                ((char)ASCIICode.DataLinkEscape).ToString() + (char)ASCIICode.EndOfTransmission + (char)ASCIICode.NegativeAcknowledge;
 
             Logger.Instance.Debug(Resources.szTransmit + finalSeq);
             Terminal.SerialPort.WriteBinary(finalSeq);
