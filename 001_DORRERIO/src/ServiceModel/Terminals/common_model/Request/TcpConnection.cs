@@ -63,8 +63,10 @@ namespace DORRERIO.ServiceModel.Terminals.common_model.Request
                     OnDisconnect?.Invoke(this, this);
                 }
             }
+            // Stop ends the wait for a terminal with one of these.
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
+            catch (InvalidOperationException) { }
         }
 
         private void Receive()
