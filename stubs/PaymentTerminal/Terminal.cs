@@ -4,6 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace PaymentTerminal
 {
@@ -18,7 +20,7 @@ namespace PaymentTerminal
     class Terminal
     {
         const char Sale = '1', Refund = '2', Cancel = '4', PreAuth = '6', RecurringSale = 'C';
-        const char LoyaltyRedemption = 'R', LoyaltyVoidRedemption = 'V';
+        const char LoyaltyInquiry = 'I', LoyaltyRedemption = 'R', LoyaltyVoidRedemption = 'V', CardScheme = 'B';
         public const string Version = "STUB0100", Pan = "411111******1111", CardProduct = "VISA",
             Holder = "TEST CARDHOLDER", BankId = "014", Trm = "001", AppId = "A0000000031010", AppName = "VISACREDIT";
 
@@ -68,6 +70,7 @@ namespace PaymentTerminal
             if (type == RecurringSale) t.RecurringId = (ecrRef + t.Receipt + t.Rrn).PadLeft(60, '0');
             if (type == Cancel && t.Rc == "00")
             {
+                receiptNo = receiptNo.PadLeft(6, '0');
                 var original = Batch.FirstOrDefault(x => x.Receipt == receiptNo && x.Type != Cancel
                     && !Batch.Any(v => v.Type == Cancel && v.Receipt == receiptNo));
                 if (original == null) t.Rc = "85";
@@ -103,7 +106,7 @@ namespace PaymentTerminal
             }
             else if (type == LoyaltyVoidRedemption)
             {
-                var original = redemptions.FirstOrDefault(x => x.Receipt == receiptNo);
+                var original = redemptions.FirstOrDefault(x => x.Receipt == receiptNo.PadLeft(6, '0'));
                 if (original == null) t.Rc = "85";
                 else
                 {
@@ -136,7 +139,12 @@ namespace PaymentTerminal
                 t.Stan, t.AuthId, BankId, t.Timestamp, Pan, CardProduct, Trm, t.Cashier);
         }
 
-        public void NewBatch()
+        string CloseAuthId
+        {
+            get { return (BatchNumber * 7919 % 1000000).ToString("D6"); }
+        }
+
+        void NewBatch()
         {
             BatchNumber++;
             Batch.Clear();
@@ -156,12 +164,12 @@ namespace PaymentTerminal
                     case "0800#99": return "00";
                     case "0500#00": return BatchNumber.ToString("D6") + "#" + Totals();
                     case "0500#92":
-                        var parts = new List<string> { BatchNumber.ToString("D6"), "00", (BatchNumber * 7919 % 1000000).ToString("D6"), Batch.Count.ToString("D3") };
-                        parts.AddRange(Batch.Select(Entry));
-                        parts.Add(Totals());
-                        parts.Add(Totals());
+                        var close = new List<string> { BatchNumber.ToString("D6"), "00", CloseAuthId, Batch.Count.ToString("D3") };
+                        close.AddRange(Batch.Select(Entry));
+                        close.Add(Totals());
+                        close.Add(Totals());
                         NewBatch();
-                        return string.Join("%%", parts);
+                        return string.Join("%%", close);
                 }
                 return "XX";
             }
@@ -180,6 +188,69 @@ namespace PaymentTerminal
             var l = Loyalty(body[0], body[1], body.Substring(24, 6), long.Parse(body.Substring(12, 12)), body.Substring(30, 4),
                 body.Length > 35 ? body.Substring(35) : null);
             return Tokens(l) + "#" + string.Join("#", "T", l.Scheme, l.Rc, l.Awarded, l.Consumed, l.Balance, 0, 0, l.Consumed);
+        }
+
+        /// <summary>
+        /// The JSON reply to a JSON request, chosen by its msgType.
+        /// </summary>
+        public string ReplyJson(string json)
+        {
+            var request = JObject.Parse(json);
+            string eid = (string)request["eid"];
+            JObject reply;
+            switch ((string)request["msgType"])
+            {
+                case "LoginRequest":
+                    reply = new JObject { ["eid"] = MerchantId, ["termData"] = TerminalId, ["cfgVersion"] = Version };
+                    break;
+                case "PingRequest":
+                    reply = new JObject { ["rc"] = eid == null || eid == MerchantId ? "00" : "XX" };
+                    break;
+                case "CurrentBatchTotals":
+                    reply = new JObject { ["currentBatchNo"] = BatchNumber.ToString("D6"), ["batchTotals"] = Totals() };
+                    break;
+                case "BatchClose":
+                    reply = new JObject
+                    {
+                        ["currentBatchNo"] = BatchNumber.ToString("D6"), ["rc"] = "00", ["authId"] = CloseAuthId,
+                        ["batchCount"] = Batch.Count.ToString("D3"), ["batchEntries"] = string.Join("%%", Batch.Select(Entry)),
+                        ["termBatchTotals"] = Totals(), ["hostBatchTotals"] = Totals()
+                    };
+                    NewBatch();
+                    break;
+                case "TransactionRequest":
+                    char type = ((string)request["txnType"])[0];
+                    Func<string, string> text = name => (string)request[name] ?? "0";
+                    bool loyalty = type == LoyaltyInquiry || type == LoyaltyRedemption || type == LoyaltyVoidRedemption;
+                    var t = loyalty
+                        ? Loyalty(CardScheme, type, text("iReceiptNo"), long.Parse(text("llAmount")), text("szCashier"), eid)
+                        : Financial(type, text("ecrRefNo"), text("receipt"), long.Parse(text("amount")), long.Parse(text("tipAmount")),
+                            int.Parse(text("installments")), int.Parse(text("postdating")), int.Parse(text("instPart")),
+                            text("cashier"), text("authId"), eid);
+                    reply = new JObject
+                    {
+                        ["eid"] = MerchantId, ["ecrRefNo"] = text(loyalty ? "iECRRefNo" : "ecrRefNo"),
+                        ["txn"] = new JObject
+                        {
+                            ["receipt"] = t.Receipt, ["txnType"] = type.ToString(), ["rc"] = t.Rc, ["batchNo"] = BatchNumber.ToString("D2"),
+                            ["ts"] = t.Timestamp.Substring(4), ["rrno"] = t.Rrn, ["authId"] = t.AuthId, ["bid"] = BankId, ["ota"] = "00000000",
+                            ["cardNo"] = Pan, ["cardHolder"] = Holder, ["cardType"] = CardProduct, ["trm"] = Trm
+                        },
+                        ["emv"] = new JObject { ["aid"] = AppId, ["app"] = AppName, ["tc"] = t.Cryptogram }
+                    };
+                    if (loyalty)
+                        reply["loy"] = new JObject
+                        {
+                            ["loyScheme"] = t.Scheme.ToString(), ["loyRC"] = t.Rc, ["awardedPoints"] = t.Awarded.ToString(),
+                            ["consumedPoints"] = t.Consumed.ToString(), ["balance"] = t.Balance.ToString(), ["merchantPoints"] = "0",
+                            ["masterMerchantPoints"] = "0", ["adjustedAmount"] = t.Consumed.ToString()
+                        };
+                    break;
+                default:
+                    reply = new JObject { ["rc"] = "XX" };
+                    break;
+            }
+            return reply.ToString(Formatting.None);
         }
 
         string Tokens(Transaction t)
