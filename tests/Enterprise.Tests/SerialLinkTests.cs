@@ -1,61 +1,20 @@
 using System.Linq;
-using System.Xml.Linq;
 using Xunit;
 using static Enterprise.Tests.ServiceRun;
 
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// Every operation of EDPOSSVR with ConnectionMode 0, over the pty to the terminal stand-in.
+    /// ConnectionMode 0: over the pty to the terminal stand-in, and the refusals that send nothing.
     /// </summary>
-    public class SerialLinkTests : IClassFixture<SerialLinkTests.Initialized>
+    public class SerialLinkTests : LinkTests, IClassFixture<SerialLinkTests.Initialized>
     {
         public class Initialized : ServiceRun
         {
             public Initialized() : base("serial") { Call("Initialize"); }
         }
 
-        readonly ServiceRun run;
-
         public SerialLinkTests(Initialized run) { this.run = run; }
-
-        [Fact]
-        public void InitializeReturnsTheTerminalsData()
-        {
-            var result = run.Call("Initialize");
-
-            Assert.Equal("false", Value(result, "IsError"));
-            Assert.Equal("1000000001", Value(result, "MerchantId"));
-            Assert.Equal("TERM0001", Value(result, "TerminalId"));
-            Assert.Equal("STUB0100", Value(result, "TerminalVersion"));
-        }
-
-        [Fact]
-        public void TestCommunicationAnswersTrue()
-        {
-            Assert.Equal("true", run.Call("TestCommunication").Value);
-        }
-
-        [Fact]
-        public void SaleIsApproved()
-        {
-            var result = run.Call("DoTransaction", Financial("Sale", 1250));
-
-            Assert.Equal("false", Value(result, "IsError"));
-            Assert.Equal("00", Value(result, "ResponseCode"));
-            Assert.Equal("49", Value(result, "TransactionType"));
-            Assert.Matches("^[0-9]{6}$", Value(result, "ReceiptNumber"));
-        }
-
-        [Fact]
-        public void RefundIsApproved()
-        {
-            var result = run.Call("DoTransaction", Financial("Refund", 400));
-
-            Assert.Equal("false", Value(result, "IsError"));
-            Assert.Equal("00", Value(result, "ResponseCode"));
-            Assert.Equal("50", Value(result, "TransactionType"));
-        }
 
         [Fact]
         public void CancelWithTheSalesReceiptNumberVoidsIt()
@@ -89,48 +48,6 @@ namespace Enterprise.Tests
             Assert.Equal(sent, run.Requests);
         }
 
-        [Fact]
-        public void LoyaltyInquiryAndRedemptionReportBalanceAndPoints()
-        {
-            var inquiry = run.Call("DoTransaction", Loyalty("LoyaltyInquiry", 0));
-            int balance = int.Parse(Value(inquiry, "Balance"));
-
-            var redemption = run.Call("DoTransaction", Loyalty("LoyaltyRedemption", 300));
-
-            Assert.Equal("false", Value(inquiry, "IsError"));
-            Assert.Equal("true", Value(redemption, "HasLoyaltyInfo"));
-            Assert.Equal("300", Value(redemption, "PointsConsumed"));
-            Assert.Equal((balance - 300).ToString(), Value(redemption, "Balance"));
-        }
-
-        [Fact]
-        public void AskBatchTotalsCountsWhatWasSold()
-        {
-            var before = run.Call("AskBatchTotals");
-            run.Call("DoTransaction", Financial("Sale", 700));
-
-            var after = run.Call("AskBatchTotals");
-
-            Assert.Equal("false", Value(after, "IsError"));
-            Assert.Equal(int.Parse(Value(before, "SalesCount")) + 1, int.Parse(Value(after, "SalesCount")));
-            Assert.Equal(long.Parse(Value(before, "SalesAmount")) + 700, long.Parse(Value(after, "SalesAmount")));
-        }
-
-        [Fact]
-        public void DoBatchCloseListsTheEntriesAndTotals()
-        {
-            string receipt = Value(run.Call("DoTransaction", Financial("Sale", 900)), "ReceiptNumber");
-            var totals = run.Call("AskBatchTotals");
-
-            var result = run.Call("DoBatchClose");
-
-            Assert.Equal("false", Value(result, "IsError"));
-            Assert.Equal("00", Value(result, "ResponseCode"));
-            var entry = result.Descendants().Single(e => e.Name.LocalName == "TransactionInfo" && Value(e, "ReceiptNumber") == receipt);
-            Assert.Equal("900", Value(entry, "Amount"));
-            Assert.Equal(Value(totals, "SalesAmount"), Value(result, "SalesAmount"));
-            Assert.Equal("0", Value(run.Call("AskBatchTotals"), "SalesCount"));
-        }
     }
 
     /// <summary>

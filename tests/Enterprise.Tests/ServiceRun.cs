@@ -29,16 +29,18 @@ namespace Enterprise.Tests
         public ServiceRun(params string[] settings) : this(null, settings) { }
 
         /// <summary>
-        /// link "serial" puts the terminal stand-in on a socat pty pair first, as the README does.
+        /// link "serial" puts the terminal stand-in on a socat pty pair first, "tcp" connects it to
+        /// the started service, as the README does.
         /// </summary>
         public ServiceRun(string link, params string[] settings)
         {
             Address = "http://127.0.0.1:" + Interlocked.Increment(ref nextPort) + "/EDPOSSVR/";
+            string tcpPort = Interlocked.Increment(ref nextPort).ToString();
             string build = Path.Combine(Root, "001_DORRERIO", "src", "bin", Configuration, "net48");
             Directory.CreateDirectory(Folder);
             foreach (var file in Directory.GetFiles(build)) File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
 
-            var overrides = new[] { "LogFile", LogFile }.Concat(settings);
+            var overrides = new[] { "LogFile", LogFile, "TcpPort", tcpPort, "ConnectionMode", link == "tcp" ? "1" : "0" }.Concat(settings);
             string preload = null;
             if (link == "serial")
             {
@@ -60,6 +62,9 @@ namespace Enterprise.Tests
 
             Service = Start("mono-service", "--no-daemon -l:" + Path.Combine(Folder, "lock") + " " + Path.Combine(Folder, "DORRERIO.exe"), null, preload);
             Wait(() => LogText().Contains("Service started"), "the service start");
+            if (link != "tcp") return;
+            Terminal = StartTerminal("--tcp 127.0.0.1:" + tcpPort);
+            Wait(() => LogText().Contains("Socket connected"), "the terminal's connection");
         }
 
         readonly Process socat;
