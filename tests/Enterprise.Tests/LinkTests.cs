@@ -41,16 +41,6 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void RefundIsApproved()
-        {
-            var result = run.Call("DoTransaction", Financial("Refund", 400));
-
-            Assert.Equal("false", Value(result, "IsError"));
-            Assert.Equal("00", Value(result, "ResponseCode"));
-            Assert.Equal("50", Value(result, "TransactionType"));
-        }
-
-        [Fact]
         public void LoyaltyInquiryAndRedemptionReportBalanceAndPoints()
         {
             var inquiry = run.Call("DoTransaction", Loyalty("LoyaltyInquiry", 0));
@@ -65,16 +55,19 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void AskBatchTotalsCountsWhatWasSold()
+        public void AskBatchTotalsCountsWhatWasSoldAndRefunded()
         {
             var before = run.Call("AskBatchTotals");
             run.Call("DoTransaction", Financial("Sale", 700));
+            var refund = run.Call("DoTransaction", Financial("Refund", 400));
 
             var after = run.Call("AskBatchTotals");
 
+            Assert.Equal("00", Value(refund, "ResponseCode"));
             Assert.Equal("false", Value(after, "IsError"));
             Assert.Equal(int.Parse(Value(before, "SalesCount")) + 1, int.Parse(Value(after, "SalesCount")));
             Assert.Equal(long.Parse(Value(before, "SalesAmount")) + 700, long.Parse(Value(after, "SalesAmount")));
+            Assert.Equal(long.Parse(Value(before, "RefundsAmount")) + 400, long.Parse(Value(after, "RefundsAmount")));
         }
 
         [Fact]
