@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
@@ -18,13 +19,11 @@ namespace Enterprise.Tests
     /// </summary>
     public class ServiceRun : IDisposable
     {
-        static int nextPort = 18733;
-
         public static readonly string Root = FindRoot();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "edpos-" + Guid.NewGuid().ToString("N"));
         public readonly string Address;
         public string LogFile { get { return Path.Combine(Folder, "EDPOSSVR.log"); } }
-        public readonly Process Service;
+        public Process Service;
 
         public ServiceRun(params string[] settings) : this(null, settings) { }
 
@@ -34,8 +33,21 @@ namespace Enterprise.Tests
         /// </summary>
         public ServiceRun(string link, params string[] settings)
         {
-            Address = "http://127.0.0.1:" + Interlocked.Increment(ref nextPort) + "/EDPOSSVR/";
-            string tcpPort = Interlocked.Increment(ref nextPort).ToString();
+            Address = "http://127.0.0.1:" + FreePort() + "/EDPOSSVR/";
+            string tcpPort = FreePort();
+            try
+            {
+                Launch(link, tcpPort, settings);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        void Launch(string link, string tcpPort, string[] settings)
+        {
             string build = Path.Combine(Root, "001_DORRERIO", "src", "bin", Configuration, "net48");
             Directory.CreateDirectory(Folder);
             foreach (var file in Directory.GetFiles(build)) File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
@@ -67,7 +79,7 @@ namespace Enterprise.Tests
             Wait(() => LogText().Contains("Socket connected"), "the terminal's connection");
         }
 
-        readonly Process socat;
+        Process socat;
         public Process Terminal;
         public readonly StringBuilder TerminalOutput = new StringBuilder();
 
@@ -82,6 +94,15 @@ namespace Enterprise.Tests
         public int Requests
         {
             get { lock (TerminalOutput) return TerminalOutput.ToString().Split('\n').Count(l => l.StartsWith("<- ")); }
+        }
+
+        static string FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port.ToString();
         }
 
         public static string Configuration
@@ -163,7 +184,7 @@ namespace Enterprise.Tests
         /// </summary>
         public void Stop()
         {
-            if (Service.HasExited) return;
+            if (Service == null || Service.HasExited) return;
             Process.Start("kill", Service.Id.ToString()).WaitForExit();
             Service.WaitForExit(10000);
         }
@@ -173,7 +194,7 @@ namespace Enterprise.Tests
             Stop();
             foreach (var process in new[] { Terminal, socat })
                 if (process != null && !process.HasExited) process.Kill();
-            Directory.Delete(Folder, true);
+            if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
         }
 
         static string FindRoot()
