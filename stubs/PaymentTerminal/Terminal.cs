@@ -19,15 +19,15 @@ namespace PaymentTerminal
 
     class Terminal
     {
-        const char Sale = '1', Refund = '2', Cancel = '4', PreAuth = '6', RecurringSale = 'C';
+        const char Refund = '2', Cancel = '4', PreAuth = '6', RecurringSale = 'C';
         const char LoyaltyInquiry = 'I', LoyaltyRedemption = 'R', LoyaltyVoidRedemption = 'V', CardScheme = 'B';
         public const string Version = "STUB0100", Pan = "411111******1111", CardProduct = "VISA",
             Holder = "TEST CARDHOLDER", BankId = "014", Trm = "001", AppId = "A0000000031010", AppName = "VISACREDIT";
 
         public readonly string MerchantId, TerminalId;
-        public long Balance;
-        public int BatchNumber = 1;
-        public readonly List<Transaction> Batch = new List<Transaction>();
+        long Balance;
+        int BatchNumber = 1;
+        readonly List<Transaction> Batch = new List<Transaction>();
         readonly List<Transaction> redemptions = new List<Transaction>();
         int receipt, stan;
 
@@ -93,8 +93,7 @@ namespace PaymentTerminal
         {
             var t = New(type, amount, cashier, eid);
             t.Scheme = scheme;
-            if (t.Rc != "00") { }
-            else if (type == LoyaltyRedemption)
+            if (t.Rc == "00" && type == LoyaltyRedemption)
             {
                 if (amount > Balance) t.Rc = "51";
                 else
@@ -104,7 +103,7 @@ namespace PaymentTerminal
                     redemptions.Add(t);
                 }
             }
-            else if (type == LoyaltyVoidRedemption)
+            else if (t.Rc == "00" && type == LoyaltyVoidRedemption)
             {
                 var original = redemptions.FirstOrDefault(x => x.Receipt == receiptNo.PadLeft(6, '0'));
                 if (original == null) t.Rc = "85";
@@ -122,7 +121,7 @@ namespace PaymentTerminal
         /// <summary>
         /// Count (3 digits) and amount (12 digits) of sales, sales voids, refunds and refund voids.
         /// </summary>
-        public string Totals()
+        string Totals()
         {
             Func<Transaction, int> kind = t => t.Type == Cancel ? (t.Original == Refund ? 3 : 1)
                 : t.Type == Refund ? 2 : t.Type == PreAuth ? -1 : 0;
@@ -133,7 +132,7 @@ namespace PaymentTerminal
         /// <summary>
         /// One batch entry: the 16 '#'-separated fields a batch close lists per transaction.
         /// </summary>
-        public static string Entry(Transaction t)
+        static string Entry(Transaction t)
         {
             return string.Join("#", t.Receipt, (int)t.Type, t.Amount, t.Tip, t.Installments, t.PostDating, t.InstPart, 0,
                 t.Stan, t.AuthId, BankId, t.Timestamp, Pan, CardProduct, Trm, t.Cashier);
