@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using DORRERIO.ServiceModel;
 using Xunit;
 
@@ -134,6 +136,21 @@ namespace Enterprise.Tests
             string totals = new string('0', 60);
 
             Assert.False(new BatchCloseData().TryParse("000001%%00%%007919%%001%%" + entry + "%%" + entry + "%%" + totals + "%%" + totals));
+        }
+
+        [Fact]
+        public void BatchCloseKeepsItsEntriesThroughTheDataContract()
+        {
+            string entry = "000001#49#900#0#1#0#0#0#000001#007919#014#1213172621#411111******1111#VISA#001#0007";
+            var data = new BatchCloseData();
+            Assert.True(data.TryParse("000001%%00%%007919%%001%%" + entry + "%%" + new string('0', 60) + "%%" + new string('0', 60)));
+            var serializer = new DataContractSerializer(typeof(BatchCloseData));
+            var stream = new MemoryStream();
+
+            serializer.WriteObject(stream, data);
+            stream.Position = 0;
+
+            Assert.Equal("000001", ((BatchCloseData)serializer.ReadObject(stream)).TransactionDetails[0].ReceiptNumber);
         }
 
         [Fact]

@@ -44,11 +44,12 @@ namespace DORRERIO.ServiceModel
         {
             get { return transactionsCount; }
             // Setting the count also allocates transactionDetails at that length. It must be set
-            // before entries are filled, and zero or less leaves the old array in place.
+            // before entries are filled. Zero or less, or an array already of that length (as the
+            // data contract sets the details before the count), leaves the old array in place.
             private set
             {
                 transactionsCount = value;
-                if (value > 0) transactionDetails = new TransactionInfo[value];
+                if (value > 0 && transactionDetails?.Length != value) transactionDetails = new TransactionInfo[value];
             }
         }
 
