@@ -53,6 +53,19 @@ namespace Enterprise.Tests
 
             Assert.Equal(inner.Substring(0, 57) + "1000000001" + "F" + "\x03", frame.Substring(0, frame.Length - 1));
             Assert.Equal(Xor(frame.Substring(1, frame.Length - 2)), frame[frame.Length - 1]);
+            var printing = Sale();
+            printing.UseTerminalPrinter = true;
+            Assert.Equal("1000000001T\x03", new UnAttendedFinancialRequest(printing, "1000000001").ToString().Substring(57, 12));
+        }
+
+        [Fact]
+        public void FramesSendUnassignedReferenceReceiptCashierAndAuthIdAsZeros()
+        {
+            var loyalty = new LoyaltyRequest { TransactionType = TransactionType.LoyaltyInquiry, LoyaltyScheme = LoyaltyScheme.AlphaBonus };
+            var sale = new FinancialRequest { TransactionType = TransactionType.Sale, Amount = 1250 };
+
+            Assert.Equal("0000000000" + "000000000000" + "000000" + "0000" + "F", loyalty.ToString().Substring(3, 33));
+            Assert.Equal("0000000000" + "000000" + "1" + "000000001250" + "000000000000" + "00" + "00" + "0" + "0000" + "000000" + "F", sale.ToString().Substring(1, 57));
         }
 
         [Fact]

@@ -104,17 +104,18 @@ namespace DORRERIO.ServiceModel
             // <TransactionType>
             sb.Append((char)TransactionType);
 
-            // ECRReferenceNumber
-            sb.Append(ECRReferenceNumber.PadLeft(FieldLength("ECRReferenceNumber"), '0'));
+            // ECRReferenceNumber; a field never assigned (as when the request is deserialized
+            // without it) is sent as the "0" its setter stores for null.
+            sb.Append((ECRReferenceNumber ?? "0").PadLeft(FieldLength("ECRReferenceNumber"), '0'));
 
             // Amount
             sb.Append(Amount.ToString().PadLeft(FieldLength("Amount"), '0'));
 
             // ReceiptNumber
-            sb.Append(ReceiptNumber.PadLeft(FieldLength("ReceiptNumber"), '0'));
+            sb.Append((ReceiptNumber ?? "0").PadLeft(FieldLength("ReceiptNumber"), '0'));
 
             // Cashier
-            sb.Append(Cashier.PadLeft(FieldLength("Cashier"), '0'));
+            sb.Append((Cashier ?? "0").PadLeft(FieldLength("Cashier"), '0'));
 
             // UseTermPrint
             sb.Append(UseTerminalPrinter ? "T" : "F");

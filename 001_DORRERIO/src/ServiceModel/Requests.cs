@@ -356,13 +356,14 @@ namespace DORRERIO.ServiceModel
         {
             // Fixed-width record: 10+6+1+12+12+2+2+1+4+6+1 = 57 characters between STX and ETX
             // when every value fits its width. PadLeft never truncates, so a longer
-            // ECRReferenceNumber, AuthId or InstPart widens the record. String fields must have
-            // been assigned before this runs, or PadLeft on null throws.
+            // ECRReferenceNumber, AuthId or InstPart widens the record. A string field never
+            // assigned (as when the request is deserialized without it) is sent as the "0" its
+            // setter stores for null.
             var request = new StringBuilder();
 
-            request.Append(ECRReferenceNumber.PadLeft(FieldLength("ECRReferenceNumber"), '0'));
+            request.Append((ECRReferenceNumber ?? "0").PadLeft(FieldLength("ECRReferenceNumber"), '0'));
 
-            request.Append(ReceiptNumber.PadLeft(FieldLength("ReceiptNumber"), '0'));
+            request.Append((ReceiptNumber ?? "0").PadLeft(FieldLength("ReceiptNumber"), '0'));
 
             // The enum's underlying value is written as a single character.
             request.Append((char)TransactionType);
@@ -378,9 +379,9 @@ namespace DORRERIO.ServiceModel
 
             request.Append(InstPart.ToString().PadLeft(FieldLength("InstPart"), '0'));
 
-            request.Append(Cashier.PadLeft(FieldLength("Cashier"), '0'));
+            request.Append((Cashier ?? "0").PadLeft(FieldLength("Cashier"), '0'));
 
-            request.Append(AuthId.PadLeft(FieldLength("AuthId"), '0'));
+            request.Append((AuthId ?? "0").PadLeft(FieldLength("AuthId"), '0'));
 
             request.Append((UseTerminalPrinter) ? "T" : "F");
 

@@ -3,9 +3,8 @@ using DORRERIO.ServiceModel.tcp_model;
 namespace DORRERIO.ServiceModel
 {
     /// <summary>
-    /// Wraps an existing financial request and adds Eid to its frame. Values are read from the
-    /// wrapped request, except the print flag in ToString, which comes from this object's own
-    /// inherited property.
+    /// Wraps an existing financial request and adds Eid to its frame. Values, the print flag
+    /// included, are read from the wrapped request.
     /// </summary>
     public class UnAttendedFinancialRequest : FinancialRequest
     {
@@ -28,7 +27,7 @@ namespace DORRERIO.ServiceModel
             // flag, ETX and a fresh LRC are then written after Eid.
             innerString = innerString.Substring(1, innerString.Length - 4)
                 + Eid
-                + (UseTerminalPrinter ? "T" : "F")
+                + (_component.UseTerminalPrinter ? "T" : "F")
                 + '\x3';
 
             // The LRC must be recomputed because the body changed. STX is prepended afterwards so
