@@ -195,7 +195,7 @@ namespace DORRERIO.Terminals
 					int reads = SerialPort.Read(buf, 0, iread);
 					if (reads > 0)
 					{
-						response += System.Text.Encoding.ASCII.GetString(buf);
+						response += System.Text.Encoding.ASCII.GetString(buf, 0, reads);
 						Logger.Instance.Debug($"{Resources.szReceived}size:{response.Length}<{response}");
 						int endOfTransmission = response.IndexOf((char)ASCIICode.EndOfText);
 						// A frame is complete once ETX and one more character (the LRC) are in;
