@@ -266,10 +266,11 @@ namespace DORRERIO.ServiceModel
         {
             // Reset before the rules run, so the IsValid check after the switch reflects only the
             // rules applied here.
-            request.IsValid = true;
+            if (request != null) request.IsValid = true;
             string ip;
 
-            LocalTransactionData results = new LocalTransactionData(request.MessageType) { IsError = true };
+            // A null request gets the financial error result, as the check below sends nothing.
+            LocalTransactionData results = new LocalTransactionData(request?.MessageType ?? MessageType.FinancialTransaction) { IsError = true };
             if (IsClientAccessRestricted(out ip))
             {
                 Log.Logger.Instance.Warning(string.Format("{0}::{1}_{2} {3}",
