@@ -28,6 +28,10 @@ namespace DORRERIO.Log
             {
                 //do nothing, if there's an error on the eventlog, we can't say anything
             }
+            finally
+            {
+                eventLog.Dispose();
+            }
         }
     }
 }
