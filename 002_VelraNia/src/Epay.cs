@@ -165,6 +165,12 @@ namespace VelraNia
             }
 
             string tmpFile = Path.Combine(Path.GetTempPath(), "Epay" + refnum.ToString() + ".txt");
+            // No reply file is written for another type, or when the driver call threw.
+            if (!File.Exists(tmpFile))
+            {
+                outResponse = new StringBuilder("{\"success\":false,\"error\":\"" + GetError(string.Empty) + "\"}");
+                return false;
+            }
             string[] lines = File.ReadAllLines(tmpFile);
             // The file's first line is "respCode:<code>". Split(':')[1] takes only the text
             // between the first and second colon.
@@ -339,8 +345,8 @@ namespace VelraNia
             }
             catch (System.Exception e)
             {
-                // On an exception nothing is written to the temp file. The user only sees the
-                // message box.
+                // On an exception nothing is written to the temp file, so DoEpayTransaction
+                // answers an error. The user also sees the message box.
                 MessageBox.Show(e.Message);
                 return 1;
             }

@@ -38,6 +38,15 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void UnknownTransactionTypeAnswersAnErrorInsteadOfThrowing()
+        {
+            StringBuilder reply;
+
+            Assert.False(Epay.DoEpayTransaction(0, "2#1.00", out reply));
+            Assert.Equal("{\"success\":false,\"error\":\"Error in communication\"}", reply.ToString());
+        }
+
+        [Fact]
         public void DriverCodeMapsToItsTextAndAnUnknownOneToCommunicationError()
         {
             Assert.Equal("Transaction interrupted by user", Epay.GetError("2007"));
