@@ -127,10 +127,18 @@ namespace S1OposConnector
             {
                 result = (CashDrawer)explorer.CreateInstance(ADeviceInfo);
                 result.Open();
-                // Waits up to 5000 ms for exclusive access; failure throws and leaves the static
-                // field unset, so the next call retries.
-                result.Claim(5000);
-                result.DeviceEnabled = true;
+                // Waits up to 5000 ms for exclusive access; failure closes this instance, throws
+                // and leaves the static field unset, so the next call retries.
+                try
+                {
+                    result.Claim(5000);
+                    result.DeviceEnabled = true;
+                }
+                catch
+                {
+                    result.Close();
+                    throw;
+                }
                 return result;
             }
             else
@@ -148,8 +156,16 @@ namespace S1OposConnector
                 if (!result.Claimed)
                 {
                     result.Open();
-                    result.Claim(1000);
-                    result.DeviceEnabled = true;
+                    try
+                    {
+                        result.Claim(1000);
+                        result.DeviceEnabled = true;
+                    }
+                    catch
+                    {
+                        result.Close();
+                        throw;
+                    }
                     return result;
                 }
             }

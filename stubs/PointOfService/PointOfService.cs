@@ -69,6 +69,11 @@ namespace Microsoft.PointOfService
             opened = true;
         }
 
+        public void Close()
+        {
+            opened = enabled = Claimed = false;
+        }
+
         public void Claim(int timeout)
         {
             if (!opened) throw new InvalidOperationException("The device is not open.");
